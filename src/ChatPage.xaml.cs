@@ -112,6 +112,12 @@ namespace SimpleChat
         /// </summary>
         private void ButtonCreateRoom_Click(object sender, RoutedEventArgs e)
         {  
+            // The dialog is already open: a second popup would take the field that its close reads back.
+            if (popup != null)
+            {
+                return;
+            }
+
             CreateRoomPage createRoomPage = new CreateRoomPage();
             createRoomPage.CloseRequested += OnCreateRoomPageCloseRequested;
             // The popup is kept in a field because OnCreateRoomPageCloseRequested reads the dialog
@@ -127,9 +133,10 @@ namespace SimpleChat
         private void ListBoxChatRooms_SelectionChanged(object sender, SelectionChangedEventArgs e)
         {
             ListBoxItem item = ListBoxChatRooms.SelectedItem as ListBoxItem;
-            if ((item.Tag as Room).Id == roomJoined.Id)
+            if (item == null || (item.Tag as Room).Id == roomJoined?.Id)
             {
-                // The client have alread joined the selected room, return.
+                // No room is selected (its item was removed), or the client have alread joined the selected room, return.
+                // Until the first join is confirmed roomJoined is null and matches no room.
                 return;
             }
             
