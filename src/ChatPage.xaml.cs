@@ -414,9 +414,6 @@ namespace SimpleChat
         /// <param name="evt">An event object containing all the parameters returned by the server</param>
         private async void OnSmartFoxUserCountChange(BaseEvent evt)
         {
-            int userCounts = (int)evt.Params["uCount"];
-            int specCounts = (int)evt.Params["sCount"];
-
             await CoreApplication.MainView.CoreWindow.Dispatcher.RunAsync(CoreDispatcherPriority.Normal, () =>
             {
                 Room room = evt.Params["room"] as Room;

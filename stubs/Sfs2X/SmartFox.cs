@@ -120,10 +120,6 @@ namespace Sfs2X
                     case SFSEvent.ROOM_REMOVE:
                         rooms.Remove(room);
                         break;
-                    case SFSEvent.USER_COUNT_CHANGE:
-                        args["uCount"] = room.UserCount;
-                        args["sCount"] = 0;
-                        break;
                     case SFSEvent.PUBLIC_MESSAGE:
                         args["sender"] = user;
                         break;
